@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Channels;
+using System.Threading.Tasks;
+
+namespace BeldeRa.Actions
+{
+    /// <summary>
+    /// Singleton-style hub that:
+    ///   • Buffers audio-levels (debounced to e.g. 1Hz)
+    ///   • Forwards silence immediately
+    /// Delegates all "send" work to an INotificationSender.
+    /// </summary>
+    public class CentralNotificationHub : IDisposable
+    {
+        private NLog.Logger _logger = NLog.LogManager.GetLogger("CentralNotificationHub");
+
+        private readonly Channel<INotification> _channel;
+        private readonly INotificationSender     _sender;
+        private readonly CancellationTokenSource _cts;
+        private readonly Task                   _worker;
+
+        public CentralNotificationHub(INotificationSender sender)
+        {
+            _logger.Info("Setup Central Notification Hub");
+            _sender = sender  ?? throw new ArgumentNullException(nameof(sender));
+            // The channel is unbounded, so posting never waits, and a stalled sender lets the
+            // queue grow without limit.
+            _channel = Channel.CreateUnbounded<INotification>();
+            _cts     = new CancellationTokenSource();
+            // One worker task drains the queue, so notifications are sent one at a time in arrival
+            // order.
+            _worker  = Task.Run(() => ProcessNotificationsAsync(_cts.Token));
+        }
+
+        public ValueTask PostAsync(INotification notification)
+            => _channel.Writer.WriteAsync(notification, _cts.Token);
+
+        private async Task ProcessNotificationsAsync(CancellationToken ct)
+        {
+            var audioBatch   = new List<AudioLevelNotification>();
+            var batchInterval= TimeSpan.FromSeconds(1.0);
+            var flushTimer   = Task.Delay(batchInterval, ct);
+
+            // Waits for new items, so a flush due on the timer happens only after the next item
+            // arrives; an idle queue keeps levels buffered.
+            while (!ct.IsCancellationRequested && 
+                   await _channel.Reader.WaitToReadAsync(ct))
+            {
+                _logger.Info("Notification received to be processed");
+
+                // Each loop starts a fresh read; if the timer wins, that pending read stays
+                // outstanding while the next loop starts another.
+                var readTask = _channel.Reader.ReadAsync(ct).AsTask();
+                if (await Task.WhenAny(readTask, flushTimer) == readTask)
+                {
+                    var item = await readTask;
+                    switch (item)
+                    {
+                        case AudioLevelNotification audio:
+                            audioBatch.Add(audio);
+                            break;
+
+                        case SilenceNotification silence:
+                            // Silence is sent at once and is never batched; the sender's await
+                            // holds up the queue behind it.
+                            await _sender.SendSilenceNotificationAsync(silence, ct);
+                            break;
+
+                        default:
+                            // ignore
+                            break;
+                    }
+                }
+                else
+                {
+                    // Timer fired: flush any buffered audio notifications
+                    if (audioBatch.Count > 0)
+                    {
+                        foreach (var note in audioBatch)
+                        {
+                            await _sender.SendAudioLevelNotificationAsync(note, ct);
+                        }
+                        audioBatch.Clear();
+                    }
+                    // The timer is restarted only after a flush, so the batch window is one second
+                    // plus the send time.
+                    flushTimer = Task.Delay(batchInterval, ct);
+                }
+            }
+
+            // Final flush
+            if (audioBatch.Count > 0)
+            {
+                // The token is already cancelled when Dispose ends the loop, so these sends can be
+                // cancelled before they run.
+                foreach (var note in audioBatch)
+                {
+                    await _sender.SendAudioLevelNotificationAsync(note, ct);
+                }
+                audioBatch.Clear();
+            }
+        }
+
+        public void Dispose()
+        {
+            // The writer is completed before cancelling, so no new posts are accepted while the
+            // worker stops.
+            _channel.Writer.TryComplete();
+            _cts.Cancel();
+            try { _worker.Wait(); } catch { }
+            _cts.Dispose();
+            // The hub owns the sender and disposes it last, after the worker has stopped.
+            _sender.Dispose();
+        }
+    }
+}
