@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 
-namespace BeldeRa.My
+namespace BeldeRa
 {
     public class MyApplication : WindowsFormsApplicationBase
     {

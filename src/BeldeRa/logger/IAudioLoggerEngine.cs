@@ -1,4 +1,3 @@
-using BeldeRa.agents.texthandlers;
 using BeldeRa.audio;
 using BeldeRa.Data;
 using BeldeRa.logger;

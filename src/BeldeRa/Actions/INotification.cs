@@ -1,0 +1,9 @@
+namespace BeldeRa.Actions
+{
+    /// <summary>
+    /// Marker for the notifications that CentralNotificationHub queues.
+    /// </summary>
+    public interface INotification
+    {
+    }
+}
