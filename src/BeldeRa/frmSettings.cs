@@ -741,6 +741,15 @@ namespace BeldeRa
                     {
                         var newSettings = settingsForm.Result;
                         var newId = await BeldeRa.Data.Cache.SaveSettings(newSettings, false);
+                        // The contact links need the logger's id, so they are written once it is saved.
+                        if (newId > 0)
+                        {
+                            foreach (var alert in settingsForm.ContactAlerts)
+                            {
+                                if (alert.Value) await BeldeRa.Data.Cache.AssignContactToLoggerAsync(newId, alert.Key);
+                                else await BeldeRa.Data.Cache.DeleteContactFromLoggerAsync(newId, alert.Key);
+                            }
+                        }
                         // The returned id is written back so that a later double click loads the
                         // saved record and a removal targets it instead of 0.
                         iGridSettings.Cells[e.RowIndex, "Id"].Value = newId;

@@ -43,19 +43,19 @@ namespace BeldeRa.Actions
             var batchInterval= TimeSpan.FromSeconds(1.0);
             var flushTimer   = Task.Delay(batchInterval, ct);
 
-            // Waits for new items, so a flush due on the timer happens only after the next item
-            // arrives; an idle queue keeps levels buffered.
-            while (!ct.IsCancellationRequested && 
-                   await _channel.Reader.WaitToReadAsync(ct))
+            // One read stays pending across timer flushes, so the timer also fires while the queue
+            // is idle, and no item is taken by a read that nobody awaits.
+            var readTask = _channel.Reader.ReadAsync(ct).AsTask();
+            while (!ct.IsCancellationRequested)
             {
-                _logger.Info("Notification received to be processed");
-
-                // Each loop starts a fresh read; if the timer wins, that pending read stays
-                // outstanding while the next loop starts another.
-                var readTask = _channel.Reader.ReadAsync(ct).AsTask();
                 if (await Task.WhenAny(readTask, flushTimer) == readTask)
                 {
-                    var item = await readTask;
+                    // A completed writer or a cancelled token ends the loop.
+                    if (readTask.Status != TaskStatus.RanToCompletion)
+                        break;
+                    _logger.Info("Notification received to be processed");
+                    var item = readTask.Result;
+                    readTask = _channel.Reader.ReadAsync(ct).AsTask();
                     switch (item)
                     {
                         case AudioLevelNotification audio:

@@ -287,7 +287,7 @@ namespace BeldeRa.Data
                     INSERT INTO loggers (
                         Description, Device, Input, FolderPath, Type, Bitrate,
                         Channels, Pan, SampleRate, ArchiveDays, SegmentDurationSeconds,
-                        SilenceThrehold, LoggerType, StreamingUrl,
+                        SilenceThreshold, LoggerType, StreamingUrl,
                         SilenceDetectionSeconds, PushToStreamingServer,
                         PushServerAddress, PushServerPort, PushServerPublic,
                         PushServerBitRate, PushServerMountPoint, PushServerPassword,
@@ -348,7 +348,7 @@ namespace BeldeRa.Data
 						SampleRate = @SampleRate, 
 						ArchiveDays = @ArchiveDays,
 						SegmentDurationSeconds = @SegmentDurationSeconds,
-						SilenceThrehold = @SilenceThrehold,
+						SilenceThreshold = @SilenceThreshold,
 						LoggerType = @LoggerType, 
 						StreamingUrl = @StreamingUrl,
                         SilenceDetectionSeconds = @SilenceDetectionSeconds,
@@ -379,9 +379,9 @@ namespace BeldeRa.Data
                     command.Parameters.AddWithValue("@SampleRate", settings.SampleRate);
                     command.Parameters.AddWithValue("@ArchiveDays", settings.ArchiveDays);
                     command.Parameters.AddWithValue("@SegmentDurationSeconds", settings.SegmentDurationSeconds);
-                    // The parameter name follows the column spelling SilenceThrehold, while the
-                    // value comes from the SilenceThreshold property.
-                    command.Parameters.AddWithValue("@SilenceThrehold", settings.SilenceThreshold);
+                    // The parameter name follows the column SilenceThreshold, named after the
+                    // SilenceThreshold property.
+                    command.Parameters.AddWithValue("@SilenceThreshold", settings.SilenceThreshold);
                     command.Parameters.AddWithValue("@LoggerType", settings.LoggerType);
                     command.Parameters.AddWithValue("@StreamingUrl", settings.StreamingUrl);
                     command.Parameters.AddWithValue("@SilenceDetectionSeconds", settings.SilenceDetectionSeconds);
@@ -444,7 +444,7 @@ namespace BeldeRa.Data
             {
                 string sql = @"DELETE FROM [loggers] WHERE id = @id";
 
-                await database.ExecuteAsync(sql, new { Id = id });
+                await database.ExecuteAsync(sql, new { id });
             }
         }
 

@@ -342,9 +342,10 @@ namespace BeldeRa.logger
                     nextFlipUtc = nextFlipUtc.Add(seg);
                     OnSegmentFlipped(new SegmentEventArgs(LoggerFilename, nextFlipUtc, segmentSeconds));
                     // nextFlipUtc - seg is the boundary that was just crossed, which is the end of
-                    // the old file, stored in local time. The duration given is always the full
-                    // segment length, even for the shorter first file.
-                    await Data.Cache.InsertSegmentCache(this.LoggerSettings.Id, old, (nextFlipUtc - seg).ToLocalTime(), segmentSeconds).ConfigureAwait(false);
+                    // the old file, so the old file started one segment before it; stored in local
+                    // time. The duration given is always the full segment length, even for the
+                    // shorter first file.
+                    await Data.Cache.InsertSegmentCache(this.LoggerSettings.Id, old, (nextFlipUtc - seg - seg).ToLocalTime(), segmentSeconds).ConfigureAwait(false);
 
                 }
                 finally

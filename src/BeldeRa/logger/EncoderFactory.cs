@@ -109,8 +109,7 @@ namespace BeldeRa.logger
 					break;
 
 				default:
-					// The message shows settings.Type, but the switch tests LoggerType.
-					throw new NotSupportedException("Unsupported encoder type: " + settings.Type);
+					throw new NotSupportedException("Unsupported encoder type: " + settings.LoggerType);
 			}
 
 			return encoder;
