@@ -67,7 +67,7 @@ namespace BeldeRa
                 int w = FlowLayoutPanel1.ClientSize.Width;
                 foreach (Control c in FlowLayoutPanel1.Controls)
                 {
-                    c.Width = w - c.Margin.Horizontal - c.Padding.Horizontal;
+                    c.Width = w - c.Margin.Horizontal - FlowLayoutPanel1.Padding.Horizontal;
                 }
             };
             // Build central notification hub
@@ -200,9 +200,9 @@ namespace BeldeRa
 
             // set a consistent width for all loggers: use the flow panel client width
             int clientWidth = FlowLayoutPanel1.ClientSize.Width;
-            // Every panel starts at the panel client width and 140 px high. The Resize handler
-            // keeps the width in step afterwards.
-            var reqSize = new Size(clientWidth, 140);
+            // Every panel starts at the panel client width, less its margin (2 each side) and the
+            // panel's padding, and 140 px high. The Resize handler keeps the width in step afterwards.
+            var reqSize = new Size(clientWidth - 4 - FlowLayoutPanel1.Padding.Horizontal, 140);
 
             IReadOnlyList<IAudioLoggerEngine> engines = _logEngineManager.Engines;
 
@@ -245,6 +245,7 @@ namespace BeldeRa
             }
 
             FlowLayoutPanel1.ResumeLayout(true); // resume, true = perform updates immediately
+            FlowLayoutPanel1.Invalidate(); // repaint the background, where the no-loggers message may stand
         }
 
         /// <summary>
@@ -481,6 +482,13 @@ namespace BeldeRa
 
         public void FlowLayoutPanel1_Paint(object sender, PaintEventArgs e)
         {
+            // The message drawn in CreateLoggerUIDisplay is gone at the next repaint (and is drawn
+            // before the window first shows), so it is drawn again here while there are no loggers.
+            if (_logEngineManager.Engines.Count == 0)
+            {
+                var sf = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center };
+                e.Graphics.DrawString("No loggers found, add one in 'Configuration -> Settings'", this.Font, Brushes.White, FlowLayoutPanel1.ClientRectangle, sf);
+            }
         }
 
         [DebuggerNonUserCode]

@@ -381,7 +381,7 @@ namespace BeldeRa
             btnRemoveContact.Font = new System.Drawing.Font("Segoe UI", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             btnRemoveContact.Image = My.Resources.Resources.DeleteLogger;
             btnRemoveContact.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            btnRemoveContact.Location = new System.Drawing.Point(143, 343);
+            btnRemoveContact.Location = new System.Drawing.Point(143, 195);
             btnRemoveContact.Name = "btnRemoveContact";
             btnRemoveContact.Size = new System.Drawing.Size(141, 39);
             btnRemoveContact.TabIndex = 49;
@@ -396,7 +396,7 @@ namespace BeldeRa
             btnNewContact.Font = new System.Drawing.Font("Segoe UI", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             btnNewContact.Image = My.Resources.Resources.NewLogger;
             btnNewContact.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            btnNewContact.Location = new System.Drawing.Point(10, 343);
+            btnNewContact.Location = new System.Drawing.Point(10, 195);
             btnNewContact.Name = "btnNewContact";
             btnNewContact.Size = new System.Drawing.Size(117, 39);
             btnNewContact.TabIndex = 48;
@@ -419,7 +419,7 @@ namespace BeldeRa
             iGridUsers.Header.Height = 25;
             iGridUsers.Location = new System.Drawing.Point(9, 26);
             iGridUsers.Name = "iGridUsers";
-            iGridUsers.Size = new System.Drawing.Size(371, 311);
+            iGridUsers.Size = new System.Drawing.Size(371, 163);
             iGridUsers.TabIndex = 47;
             // 
             // frmSettings

@@ -11,6 +11,17 @@ namespace My
 
         public static Settings Default => defaultInstance;
 
+        public override void Save()
+        {
+            // Mono writes a value that was not set in this run as empty, so each is set again
+            // before saving.
+            foreach (SettingsPropertyValue value in PropertyValues)
+            {
+                value.PropertyValue = value.PropertyValue;
+            }
+            base.Save();
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string EmailHost
