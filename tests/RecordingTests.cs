@@ -106,7 +106,7 @@ namespace Logger.Tests
             var served = Support.NewFolder();
             Support.Run("ffmpeg", $"-v error -f lavfi -i \"aevalsrc=exprs='{Support.Tone}':d=3:s=44100:c=stereo\" \"{Path.Combine(served, "tone.mp3")}\"");
             var port = 18000 + new Random().Next(1000);
-            Func<Process> serve = () => Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory \"{served}\"") { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+            Func<Process> serve = () => Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-m http.server {port} --bind 127.0.0.1 --directory \"{served}\"") { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
             var server = serve();
             Support.WaitFor(() => Support.Run("ffprobe", $"-v error http://127.0.0.1:{port}/tone.mp3").Length == 0, 5000);
 
