@@ -546,21 +546,6 @@ namespace BeldeRa
 
         private void buttonOK_Click(object sender, EventArgs e)
         {
-            string problem = null;
-            if (string.IsNullOrWhiteSpace(textDescription.Text))
-                problem = "Enter a description.";
-            else if (string.IsNullOrWhiteSpace(textFolderPath.Text))
-                problem = "Choose the folder the audio is written to.";
-            else if (ValueOf(comboType) == 1 && string.IsNullOrWhiteSpace(textStreamingUrl.Text))
-                problem = "Enter the URL of the stream to record.";
-            else if (checkPush.Checked && string.IsNullOrWhiteSpace(textServerAddress.Text))
-                problem = "Enter the address of the streaming server.";
-            if (problem != null)
-            {
-                MessageBox.Show(this, problem, "Logger settings", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                return;
-            }
-
             // Start from a copy, so fields not edited here (Id, Pan, PushServerUsername) keep
             // their values.
             var result = new Settings();
