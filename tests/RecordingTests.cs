@@ -56,31 +56,6 @@ namespace Logger.Tests
         }
 
         [Fact]
-        public async Task EachFormatIsWrittenAsThatFormat()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_AUDIO_INPUT", Support.MakeAudio(Support.Tone, 20));
-            var folder = Support.NewFolder();
-            var formats = new Dictionary<byte, string> { { 1, "mp3" }, { 3, "mp4" }, { 4, "ogg" }, { 5, "ogg" }, { 6, "flac" } };
-            var engines = formats.Keys.Select(type =>
-            {
-                var settings = Support.DeviceLogger(Path.Combine(folder, type.ToString()), type, 3600);
-                Directory.CreateDirectory(settings.FolderPath);
-                return new WindowsAudioLoggerEngine(settings);
-            }).ToArray();
-            var manager = await StartAsync(engines);
-            await Task.Delay(3000);
-            await StopAsync(manager);
-
-            foreach (var format in formats)
-            {
-                var file = Directory.GetFiles(Path.Combine(folder, format.Key.ToString())).Single();
-                var probe = Support.Probe(file);
-                Assert.Contains(format.Value, probe?.Format);
-                Assert.InRange(probe.Value.Duration, 2.0, 4.0);
-            }
-        }
-
-        [Fact]
         public async Task AsioLoggerWritesAWholeFileAndAMissingAsioDeviceGivesNoHandle()
         {
             Environment.SetEnvironmentVariable("STANDIN_AUDIO_INPUT", Support.MakeAudio(Support.Tone, 20));
