@@ -16,8 +16,15 @@ namespace Logger.Tests
         private class RecordingSender : INotificationSender
         {
             public readonly List<INotification> Sent = new List<INotification>();
-            public Task SendAudioLevelNotificationAsync(AudioLevelNotification n, CancellationToken ct) { lock (Sent) Sent.Add(n); return Task.CompletedTask; }
-            public Task SendSilenceNotificationAsync(SilenceNotification n, CancellationToken ct) { lock (Sent) Sent.Add(n); return Task.CompletedTask; }
+            /// <summary>How long a silence takes to send, and how many silence sends fail first.</summary>
+            public int SilenceDelayMs, FailingSilences;
+            public Task SendAudioLevelNotificationAsync(AudioLevelNotification n, CancellationToken ct) { ct.ThrowIfCancellationRequested(); lock (Sent) Sent.Add(n); return Task.CompletedTask; }
+            public async Task SendSilenceNotificationAsync(SilenceNotification n, CancellationToken ct)
+            {
+                await Task.Delay(SilenceDelayMs);
+                if (FailingSilences-- > 0) throw new InvalidOperationException("The broker is down");
+                lock (Sent) Sent.Add(n);
+            }
             public void Dispose() { }
             public int Count { get { lock (Sent) return Sent.Count; } }
         }
@@ -46,6 +53,31 @@ namespace Logger.Tests
             }
             Assert.Equal(new[] { "a", "b", "c", "d", "e", "f" },
                 sender.Sent.OfType<AudioLevelNotification>().Select(n => n.SourceName));
+        }
+
+        [Fact]
+        public async Task HubSendsLevelsBehindABacklogAfterAFailedSendAndWhenClosed()
+        {
+            var sender = new RecordingSender { SilenceDelayMs = 100, FailingSilences = 1 };
+            using (var hub = new CentralNotificationHub(sender))
+            {
+                await hub.PostAsync(Level("a"));
+                // Three seconds of silences to send keep the queue from ever running empty.
+                for (var i = 0; i < 30; i++)
+                    await hub.PostAsync(new SilenceNotification { LoggerName = "x" + i, Recipients = new List<BeldeRa.Data.Contact>(), IsSilent = true });
+                Assert.True(Support.WaitFor(() => { lock (sender.Sent) return sender.Sent.OfType<AudioLevelNotification>().Any(); }, 2000), "the level is flushed after a second");
+                // The first silence failed; the next ones are still sent.
+                Assert.True(Support.WaitFor(() => { lock (sender.Sent) return sender.Sent.OfType<SilenceNotification>().Any(n => n.LoggerName == "x1"); }, 500));
+            }
+
+            // Closed while a level waits for its flush.
+            var closing = new RecordingSender();
+            using (var hub = new CentralNotificationHub(closing))
+            {
+                await hub.PostAsync(Level("a"));
+                await Task.Delay(300);
+            }
+            Assert.Single(closing.Sent);
         }
 
         [Fact]

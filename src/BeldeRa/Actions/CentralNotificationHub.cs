@@ -48,7 +48,9 @@ namespace BeldeRa.Actions
             var readTask = _channel.Reader.ReadAsync(ct).AsTask();
             while (!ct.IsCancellationRequested)
             {
-                if (await Task.WhenAny(readTask, flushTimer) == readTask)
+                // The timer is looked at first: while the queue has a backlog the read is always
+                // complete, and WhenAny would pick it over a timer that has already run out.
+                if (!flushTimer.IsCompleted && await Task.WhenAny(readTask, flushTimer) == readTask)
                 {
                     // A completed writer or a cancelled token ends the loop.
                     if (readTask.Status != TaskStatus.RanToCompletion)
@@ -64,8 +66,10 @@ namespace BeldeRa.Actions
 
                         case SilenceNotification silence:
                             // Silence is sent at once and is never batched; the sender's await
-                            // holds up the queue behind it.
-                            await _sender.SendSilenceNotificationAsync(silence, ct);
+                            // holds up the queue behind it. A failed send is logged and the queue
+                            // goes on.
+                            try { await _sender.SendSilenceNotificationAsync(silence, ct); }
+                            catch (Exception ex) { _logger.Error(ex, "Could not send a silence notification"); }
                             break;
 
                         default:
@@ -75,12 +79,14 @@ namespace BeldeRa.Actions
                 }
                 else
                 {
-                    // Timer fired: flush any buffered audio notifications
-                    if (audioBatch.Count > 0)
+                    // Timer fired: flush any buffered audio notifications. Once cancelled, they are
+                    // left to the final flush.
+                    if (audioBatch.Count > 0 && !ct.IsCancellationRequested)
                     {
                         foreach (var note in audioBatch)
                         {
-                            await _sender.SendAudioLevelNotificationAsync(note, ct);
+                            try { await _sender.SendAudioLevelNotificationAsync(note, ct); }
+                            catch (Exception ex) { _logger.Error(ex, "Could not send an audio level notification"); }
                         }
                         audioBatch.Clear();
                     }
@@ -93,11 +99,12 @@ namespace BeldeRa.Actions
             // Final flush
             if (audioBatch.Count > 0)
             {
-                // The token is already cancelled when Dispose ends the loop, so these sends can be
-                // cancelled before they run.
+                // The token is already cancelled when Dispose ends the loop, so these sends go
+                // without it.
                 foreach (var note in audioBatch)
                 {
-                    await _sender.SendAudioLevelNotificationAsync(note, ct);
+                    try { await _sender.SendAudioLevelNotificationAsync(note, CancellationToken.None); }
+                    catch (Exception ex) { _logger.Error(ex, "Could not send an audio level notification"); }
                 }
                 audioBatch.Clear();
             }
