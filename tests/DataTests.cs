@@ -1,6 +1,7 @@
 using BeldeRa.Data;
 using BeldeRa.logger;
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -44,6 +45,21 @@ namespace Logger.Tests
 
             Assert.Equal(id, await Cache.SaveSettings(read, true));
             Assert.Null(await Cache.SelectLoggerSettingsAsync(id));
+        }
+
+        [Fact]
+        public async Task SchemaIsCompletedOnATableNamedInOtherCase()
+        {
+            Support.ResetDatabase();
+            using (var db = new SQLiteConnection(Cache.GetConnectionString()))
+            {
+                db.Open();
+                new SQLiteCommand("DROP TABLE contact; CREATE TABLE [CONTACT] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [FullName] TEXT)", db).ExecuteNonQuery();
+            }
+
+            SchemaSynchronizer.EnsureSchema(typeof(Contact));
+            await Cache.SaveContactAsync(new Contact { FullName = "Alice", EmailAddress = "alice@example.com" }, false);
+            Assert.Equal("alice@example.com", (await Cache.SelectContactsAsync()).Single().EmailAddress);
         }
 
         [Fact]

@@ -32,9 +32,9 @@ namespace BeldeRa.Data
                     // 1) Table name (use [Table("xyz")] if supplied)
                     var tableName = t.GetCustomAttribute<TableAttribute>()?.Name ?? t.Name;
 
-                    // 2) Does the table exist?
+                    // 2) Does the table exist? Table names are case-insensitive in SQLite.
                     var exists = db.ExecuteScalar<int>(
-                            "SELECT COUNT(1) FROM sqlite_master WHERE type='table' AND name=@Table;",
+                            "SELECT COUNT(1) FROM sqlite_master WHERE type='table' AND name=@Table COLLATE NOCASE;",
                             new { Table = tableName }
                         );
 
