@@ -66,8 +66,15 @@ namespace Un4seen.BassAsio
             return new[] { new BASS_ASIO_DEVICEINFO { name = DeviceName } };
         }
 
-        /// <summary>The stand-in has one device, which is always the current one.</summary>
-        public static bool BASS_ASIO_SetDevice(int device) => device == 0 ? Ok() : Fail(BASSError.BASS_ERROR_DEVICE);
+        /// <summary>
+        /// The stand-in has one device, which is always the current one; it can be selected only
+        /// once it is initialised.
+        /// </summary>
+        public static bool BASS_ASIO_SetDevice(int device)
+        {
+            lock (Sync)
+                return device != 0 ? Fail(BASSError.BASS_ERROR_DEVICE) : _initialized ? Ok() : Fail(BASSError.BASS_ERROR_INIT);
+        }
 
         public static bool BASS_ASIO_Init(int device, BASSASIOInit flags)
         {

@@ -32,8 +32,8 @@ namespace BeldeRa.audio
         /// <returns></returns>
         public static int InitRecordingInput(int device, int input, int frequency, int channelCount, NLog.Logger logger)
         {
-            // Set provided ASIO device
-            if (!BassAsio.BASS_ASIO_SetDevice(device))
+            // Set provided ASIO device; a device that is not initialised yet is initialised below
+            if (!BassAsio.BASS_ASIO_SetDevice(device) && BassAsio.BASS_ASIO_ErrorGetCode() != BASSError.BASS_ERROR_INIT)
             {
                 logger.Error("Unable to set the device context for ASIO device {0}. Error {1}", device, BassAsio.BASS_ASIO_ErrorGetCode());
                 return 0;
@@ -70,13 +70,14 @@ namespace BeldeRa.audio
             if (!BassAsio.BASS_ASIO_ChannelEnableBASS(true, input, inputStreamHandle, true))
             {
                 logger.Error("Unable to enable ASIO device {0} input channel. Error {1}", device, BassAsio.BASS_ASIO_ErrorGetCode());
+                Bass.BASS_StreamFree(inputStreamHandle);
                 return 0;
             }
 
-            // A start failure returns 0 without logging, and the push stream created above is left
-            // allocated.
+            // A start failure returns 0 without logging, and frees the push stream created above.
             if (!BassAsio.BASS_ASIO_Start(-1, 0))
             {
+                Bass.BASS_StreamFree(inputStreamHandle);
                 return 0;
             }
 
