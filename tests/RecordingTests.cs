@@ -6,7 +6,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Logger.Tests
@@ -53,6 +55,24 @@ namespace Logger.Tests
             Assert.InRange(probe.Value.Duration, 1.9, 2.1);
             Assert.InRange(Support.MaxVolume(whole.filename), -7.0, -5.0);
             Assert.Equal(whole.start_date.ToUniversalTime().ToString("yyyyMMdd_HHmmss"), Path.GetFileName(whole.filename).Substring(0, 15));
+        }
+
+        [Fact]
+        public void LoggerStartedAndDisposedOnTheUiThreadStops()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_AUDIO_INPUT", null);
+            var engine = new WindowsAudioLoggerEngine(Support.DeviceLogger(Support.NewFolder(), 0, 3600));
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                engine.StartAsync(CancellationToken.None).Wait();
+                // The window is busy past the silence monitor's next check.
+                Thread.Sleep(1500);
+                engine.Dispose();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(10000), "Dispose returns");
         }
 
         [Fact]

@@ -165,6 +165,7 @@ namespace BeldeRa.logger
             {
                 Interlocked.Exchange(ref _started, 0); // allow potential retry
                 _logger.Error(ex, "Could not run logger startAsync");
+                OnLoggerErrorOccurred(new ErrorEventArgs("Failed to start logger.", ex, "Error"));
             }
         }
 
@@ -364,6 +365,14 @@ namespace BeldeRa.logger
         {
             // Ensure we are not writing while stopping or swapping outputs
             bool success = false;
+            // Locking the channel keeps BASS from running the channel while the output file
+            // changes, so no audio passes between the stop and the new start.
+            success = Bass.BASS_ChannelLock(_recordChannel, true);
+            if (!success)
+            {
+                OnLoggerErrorOccurred(new ErrorEventArgs($"Failed to lock channel: {Bass.BASS_ErrorGetCode()}", null, "Error"));
+            }
+
             try
             {
                 // Each failure step below is reported and the sequence still goes on, so the
@@ -380,14 +389,6 @@ namespace BeldeRa.logger
                 OnLoggerErrorOccurred(new ErrorEventArgs("Failed to stop encoder.", null, "Error"));
             }
                 
-            // Locking the channel keeps BASS from running the channel while the output file
-            // changes.
-            success = Bass.BASS_ChannelLock(_recordChannel, true);
-            if (!success)
-            {
-                OnLoggerErrorOccurred(new ErrorEventArgs($"Failed to lock channel: {Bass.BASS_ErrorGetCode()}", null, "Error"));
-            }
-
             var extension = this._encoderFactory.GetExtension(LoggerSettings);
             LoggerFilename = ReturnNewFilename(flipUtc, extension);
 
@@ -443,8 +444,8 @@ namespace BeldeRa.logger
 
         /// <summary>
         /// Samples the RMS level once a second, so the silence count is in whole seconds. Returns
-        /// at once when there is no meter or when required seconds is 0. Only one alert is raised
-        /// per silent stretch, and one restore event is raised when the alert clears.
+        /// at once when there is no meter or when required seconds is 0 or less. Only one alert is
+        /// raised per silent stretch, and one restore event is raised when the alert clears.
         /// </summary>
         protected async Task MonitorSilenceAsync(decimal silenceThreshold, decimal requiredSilenceSeconds, CancellationToken cancellationToken)
         {
@@ -457,7 +458,7 @@ namespace BeldeRa.logger
                 return;
             }
 
-            if (requiredSilenceSeconds == 0)
+            if (requiredSilenceSeconds <= 0)
             {
                 return;
             }
@@ -489,8 +490,9 @@ namespace BeldeRa.logger
                     silentSeconds = 0;
                 }
 
-                // Check once per second
-                await Task.Delay(1000, cancellationToken).ConfigureAwait(true);
+                // Check once per second; not on the starting thread, which may be a UI thread that
+                // Dispose blocks while it waits for this task
+                await Task.Delay(1000, cancellationToken).ConfigureAwait(false);
             }
         }
 
