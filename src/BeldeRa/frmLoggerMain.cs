@@ -136,10 +136,12 @@ namespace BeldeRa
         private async Task ClearExistingLoggers()
         {
             // Engines are stopped before they are removed, and only then are their UI panels
-            // cleared.
+            // cleared and disposed.
             await _logEngineManager.StopAllAsync();
             await _logEngineManager.RemoveAll();
+            var panels = FlowLayoutPanel1.Controls.Cast<Control>().ToList();
             FlowLayoutPanel1.Controls.Clear();
+            panels.ForEach(p => p.Dispose());
         }
 
         /// <summary>
@@ -211,13 +213,15 @@ namespace BeldeRa
             {
                 // With no engines, the message is drawn straight onto the panel surface instead of
                 // being added as a control.
-                var g = FlowLayoutPanel1.CreateGraphics();
-                var sf = new StringFormat()
+                using (var g = FlowLayoutPanel1.CreateGraphics())
+                using (var sf = new StringFormat()
                 {
                     LineAlignment = StringAlignment.Center,
                     Alignment = StringAlignment.Center
-                };
-                g.DrawString("No loggers found, add one in 'Configuration -> Settings'", this.Font, Brushes.White, g.VisibleClipBounds, sf);
+                })
+                {
+                    g.DrawString("No loggers found, add one in 'Configuration -> Settings'", this.Font, Brushes.White, g.VisibleClipBounds, sf);
+                }
                 FlowLayoutPanel1.ResumeLayout(true);
                 return;
             }
@@ -307,10 +311,10 @@ namespace BeldeRa
         }
 
 
-        public void frmLoggerMain_FormClosed(object sender, FormClosedEventArgs e)
+        public async void frmLoggerMain_FormClosed(object sender, FormClosedEventArgs e)
         {
             // clean up existing loggers and resources
-            this.ClearExistingLoggers();
+            await this.ClearExistingLoggers();
             
         }
 
@@ -486,8 +490,8 @@ namespace BeldeRa
             // before the window first shows), so it is drawn again here while there are no loggers.
             if (_logEngineManager.Engines.Count == 0)
             {
-                var sf = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center };
-                e.Graphics.DrawString("No loggers found, add one in 'Configuration -> Settings'", this.Font, Brushes.White, FlowLayoutPanel1.ClientRectangle, sf);
+                using (var sf = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center })
+                    e.Graphics.DrawString("No loggers found, add one in 'Configuration -> Settings'", this.Font, Brushes.White, FlowLayoutPanel1.ClientRectangle, sf);
             }
         }
 
