@@ -684,8 +684,8 @@ namespace BeldeRa
             try
             {
                 // The order is removals, then contacts, then the bound mail and ZMQ settings. If
-                // any step throws, the later steps are skipped, the error is only logged, and the
-                // form stays open with no message.
+                // any step throws, the later steps are skipped, the error is logged and shown, and
+                // the form stays open.
                 await ProcessDeletedLoggers();
                 await SaveContacts();
                 global::My.Settings.Default.Save();
@@ -696,6 +696,7 @@ namespace BeldeRa
             catch (Exception ex)
             {
                 _logger.Error(ex);
+                MessageBox.Show(this, "Could not save the settings: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -31,17 +31,28 @@ namespace BeldeRa.Actions
             // Only the host is set, so all other connection settings keep the client's defaults.
             var factory = new ConnectionFactory { HostName = hostName };
             var connection = await factory.CreateConnectionAsync(cancellationToken);
-            var channel = await connection.CreateChannelAsync(cancellationToken: cancellationToken);
+            IChannel channel = null;
+            try
+            {
+                channel = await connection.CreateChannelAsync(cancellationToken: cancellationToken);
 
-            // The exchange is not durable, so it is lost when the broker restarts, and any other
-            // declaration of it must use the same settings.
-            await channel.ExchangeDeclareAsync(
-                exchange: exchangeName,
-                type: "fanout",
-                durable: false,
-                autoDelete: false,
-                cancellationToken: cancellationToken
-            );
+                // The exchange is not durable, so it is lost when the broker restarts, and any
+                // other declaration of it must use the same settings.
+                await channel.ExchangeDeclareAsync(
+                    exchange: exchangeName,
+                    type: "fanout",
+                    durable: false,
+                    autoDelete: false,
+                    cancellationToken: cancellationToken
+                );
+            }
+            catch
+            {
+                // A failed set-up closes what it opened before the error goes on to the caller.
+                channel?.Dispose();
+                connection.Dispose();
+                throw;
+            }
 
             return new RabbitMQNotificationSender(connection, channel, exchangeName);
         }

@@ -63,15 +63,15 @@ namespace BeldeRa.logger
 
                 _logger.Info("File archiving complete. Deleted {0} files.", deleted);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 _logger.Error(ex, "Error during file archiving process.");
             }
 
             try
             {
-                // Runs even if the file scan failed, so index rows can be removed while their
-                // files remain on disk.
+                // Runs even if the file scan failed (but not when it was cancelled), so index rows
+                // can be removed while their files remain on disk.
                 int deletedRows = await Data.Cache.PurgeLoggerSegments(LoggerId, cutoffDate);
                 _logger.Info("Cache archiving complete. Deleted {0} rows.", deletedRows);
 
