@@ -12,7 +12,7 @@ namespace UI
 	{
 		/// <summary>
 		/// One bit mask per drawable glyph; bit i set means segment i is drawn in the first colour.
-		/// The index is chosen by draw(char).
+		/// The index is chosen by DrawCharacter.
 		/// </summary>
 		private static int[] SegmentMasks = new int[36]
 		{
@@ -39,7 +39,7 @@ namespace UI
 		private float _width = 20f;
 
 		/// <summary>
-		/// -10 matches no valid index, so the next draw(int) always paints.
+		/// -10 matches no valid index, so the next DrawGlyph always paints.
 		/// </summary>
 		private int _currentIndex = -10;
 
@@ -52,12 +52,12 @@ namespace UI
 			{
 				_points[i] = new Point(0, 0);
 			}
-			draw(rect, color1, color2);
+			SetAreaAndColors(rect, color1, color2);
 		}
 
-		internal void draw(int index, Graphics graphics)
+		internal void DrawGlyph(int index, Graphics graphics)
 		{
-            // 锁定 GDI 资源
+            // Lock the GDI resources
             lock (Utils.GDICache.SyncRoot)
 			{
                 // Skips the repaint when the glyph has not changed, so a caller that clears the
@@ -91,7 +91,7 @@ namespace UI
             }
 		}
 
-		internal void draw(Graphics graphics)
+		internal void DrawBlank(Graphics graphics)
 		{
             lock (Utils.GDICache.SyncRoot)
             {
@@ -109,7 +109,7 @@ namespace UI
             }
 		}
 
-		internal void draw(char character, Graphics graphics)
+		internal void DrawCharacter(char character, Graphics graphics)
 		{
 			_currentChar = character;
 			// Forces a repaint even if the same glyph was drawn last.
@@ -119,112 +119,112 @@ namespace UI
 			switch (char.ToUpper(character))
 			{
 			case '-':
-				draw(31, graphics);
+				DrawGlyph(31, graphics);
 				break;
 			case '=':
-				draw(30, graphics);
+				DrawGlyph(30, graphics);
 				break;
 			case '?':
-				draw(32, graphics);
+				DrawGlyph(32, graphics);
 				break;
 			case '0':
-				draw(0, graphics);
+				DrawGlyph(0, graphics);
 				break;
 			case '1':
-				draw(1, graphics);
+				DrawGlyph(1, graphics);
 				break;
 			case '2':
-				draw(2, graphics);
+				DrawGlyph(2, graphics);
 				break;
 			case '3':
-				draw(3, graphics);
+				DrawGlyph(3, graphics);
 				break;
 			case '4':
-				draw(4, graphics);
+				DrawGlyph(4, graphics);
 				break;
 			case '5':
-				draw(5, graphics);
+				DrawGlyph(5, graphics);
 				break;
 			case '6':
-				draw(6, graphics);
+				DrawGlyph(6, graphics);
 				break;
 			case '7':
-				draw(7, graphics);
+				DrawGlyph(7, graphics);
 				break;
 			case '8':
-				draw(8, graphics);
+				DrawGlyph(8, graphics);
 				break;
 			case '9':
-				draw(9, graphics);
+				DrawGlyph(9, graphics);
 				break;
 			case 'A':
-				draw(10, graphics);
+				DrawGlyph(10, graphics);
 				break;
 			case 'B':
-				draw(14, graphics);
+				DrawGlyph(14, graphics);
 				break;
 			case 'C':
-				draw(15, graphics);
+				DrawGlyph(15, graphics);
 				break;
 			case 'D':
-				draw(16, graphics);
+				DrawGlyph(16, graphics);
 				break;
 			case 'E':
-				draw(17, graphics);
+				DrawGlyph(17, graphics);
 				break;
 			case 'F':
-				draw(12, graphics);
+				DrawGlyph(12, graphics);
 				break;
 			case 'G':
-				draw(18, graphics);
+				DrawGlyph(18, graphics);
 				break;
 			case 'H':
-				draw(13, graphics);
+				DrawGlyph(13, graphics);
 				break;
 			case 'I':
-				draw(19, graphics);
+				DrawGlyph(19, graphics);
 				break;
 			case 'J':
-				draw(20, graphics);
+				DrawGlyph(20, graphics);
 				break;
 			case 'K':
-				draw(33, graphics);
+				DrawGlyph(33, graphics);
 				break;
 			case 'L':
-				draw(21, graphics);
+				DrawGlyph(21, graphics);
 				break;
 			case 'N':
-				draw(35, graphics);
+				DrawGlyph(35, graphics);
 				break;
 			case 'O':
-				draw(22, graphics);
+				DrawGlyph(22, graphics);
 				break;
 			case 'P':
-				draw(11, graphics);
+				DrawGlyph(11, graphics);
 				break;
 			case 'Q':
-				draw(23, graphics);
+				DrawGlyph(23, graphics);
 				break;
 			case 'R':
-				draw(24, graphics);
+				DrawGlyph(24, graphics);
 				break;
 			case 'S':
-				draw(25, graphics);
+				DrawGlyph(25, graphics);
 				break;
 			case 'T':
-				draw(26, graphics);
+				DrawGlyph(26, graphics);
 				break;
 			case 'U':
-				draw(27, graphics);
+				DrawGlyph(27, graphics);
 				break;
 			case 'V':
-				draw(34, graphics);
+				DrawGlyph(34, graphics);
 				break;
 			case 'Y':
-				draw(28, graphics);
+				DrawGlyph(28, graphics);
 				break;
 			case 'Z':
-				draw(29, graphics);
+				DrawGlyph(29, graphics);
 				break;
 			case '.':
 			case '/':
@@ -241,7 +241,7 @@ namespace UI
 			}
 		}
 
-		internal void function_b()
+		internal void ResetCache()
 		{
 			_currentIndex = -10;
 			_currentChar = '@';
@@ -250,27 +250,27 @@ namespace UI
 		/// <summary>
 		/// Sets the area and colours, then works out the segment geometry again.
 		/// </summary>
-		internal void draw(Rectangle rect, Color color1, Color color2)
+		internal void SetAreaAndColors(Rectangle rect, Color color1, Color color2)
 		{
 			_rect = rect;
 			_color1 = color1;
 			_color2 = color2;
 
 			// Stroke width is a fifth of the width, limited to 1–20: a 60 px wide rect gives 12.
-			_width = (float)((double)rect.Width / 5.0);
-			if ((double)_width < 1.0)
+			_width = (float)(rect.Width / 5.0);
+			if (_width < 1.0)
 			{
 				_width = 1f;
 			}
-			else if ((double)_width > 20.0)
+			else if (_width > 20.0)
 			{
 				_width = 20f;
 			}
 
 			CalculatePoints(rect);
-			draw(rect);
+			CalculateDotRects(rect);
 
-			// -1 also matches no glyph, so the first draw(int) paints.
+			// -1 also matches no glyph, so the first DrawGlyph paints.
 			_currentIndex = -1;
 			_currentChar = '@';
 		}
@@ -281,12 +281,12 @@ namespace UI
 			_points[3].X = _points[4].X = _points[5].X = _points[6].X = _points[7].X = _points[8].X = _points[13].X = rect.Right - Convert.ToInt32(_width);
 			_points[1].Y = _points[2].Y = _points[3].Y = _points[4].Y = rect.Top;
 			// Middle row, centred for the stroke width: height 100 with width 12 gives Top + 44.
-			_points[0].Y = _points[11].Y = _points[12].Y = _points[13].Y = _points[5].Y = _points[6].Y = rect.Top + Convert.ToInt32((double)(rect.Height - _width) / 2.0);
+			_points[0].Y = _points[11].Y = _points[12].Y = _points[13].Y = _points[5].Y = _points[6].Y = rect.Top + Convert.ToInt32((rect.Height - _width) / 2.0);
 			_points[7].Y = _points[8].Y = _points[9].Y = _points[10].Y = rect.Top + Convert.ToInt32(rect.Height - _width);
-			draw();
+			OrderAndShortenSegments();
 		}
 
-		private void draw()
+		private void OrderAndShortenSegments()
 		{
 			for (int i = 0; i <= 6; i++)
 			{
@@ -302,26 +302,26 @@ namespace UI
 				{
 					// Pulls both ends in by width/1.6 (12 gives 8) so the triangle caps of
 					// neighbouring segments do not overlap.
-					_points[i * 2].X += Convert.ToInt32((double)_width / 1.6);
-					_points[i * 2 + 1].X -= Convert.ToInt32((double)_width / 1.6);
+					_points[i * 2].X += Convert.ToInt32(_width / 1.6);
+					_points[i * 2 + 1].X -= Convert.ToInt32(_width / 1.6);
 				}
 				if (_points[i * 2].Y != _points[i * 2 + 1].Y)
 				{
-					_points[i * 2].Y += Convert.ToInt32((double)_width / 1.6);
-					_points[i * 2 + 1].Y -= Convert.ToInt32((double)_width / 1.6);
+					_points[i * 2].Y += Convert.ToInt32(_width / 1.6);
+					_points[i * 2 + 1].Y -= Convert.ToInt32(_width / 1.6);
 				}
 			}
 		}
 
-		private void draw(Rectangle rect)
+		private void CalculateDotRects(Rectangle rect)
 		{
 			// Two width-sized squares centred across the rect, at one third and two thirds of its
 			// height.
-			_lowerRect = (_upperRect = rect);
-			_upperRect.X = (_lowerRect.X = rect.X + Convert.ToInt32((double)(rect.Width - _width) / 2.0));
-			_upperRect.Y = Convert.ToInt32((double)rect.Y + (double)rect.Height / 3.0);
-			_lowerRect.Y = Convert.ToInt32((double)rect.Y + (double)rect.Height * 2.0 / 3.0);
-			_upperRect.Height = (_upperRect.Width = (_lowerRect.Width = (_lowerRect.Height = Convert.ToInt32(_width))));
+			_lowerRect = _upperRect = rect;
+			_upperRect.X = _lowerRect.X = rect.X + Convert.ToInt32((rect.Width - _width) / 2.0);
+			_upperRect.Y = Convert.ToInt32(rect.Y + rect.Height / 3.0);
+			_lowerRect.Y = Convert.ToInt32(rect.Y + rect.Height * 2.0 / 3.0);
+			_upperRect.Height = _upperRect.Width = _lowerRect.Width = _lowerRect.Height = Convert.ToInt32(_width);
 		}
 	}
 }
