@@ -158,7 +158,7 @@ namespace BeldeRa
             // the caller skips it.
             if (instance.Type == 0) // audio device
             {
-                if (instance.Device >= 10000)
+                if (instance.Device >= AsioDeviceIndexOffset)
                 {
                     return new ASIOAudioLoggerEngine(instance);
                 }

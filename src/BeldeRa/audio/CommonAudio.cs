@@ -43,10 +43,9 @@ namespace BeldeRa.audio
             IntPtr namePtr = Marshal.StringToHGlobalAnsi("BeldeRa");
             Bass.BASS_SetConfigPtr(BASSConfig.BASS_CONFIG_NET_AGENT, namePtr);
 
-            // These network settings reuse unrelated constants, so the timeout becomes 10000 ms
-            // and the buffer 1000 ms; changing either constant also changes these settings.
-            Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_TIMEOUT, AsioDeviceIndexOffset);
-            Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_BUFFER, ReconnectIntervalMs);
+            // Network timeout and buffer, in milliseconds
+            Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_TIMEOUT, 10000);
+            Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_BUFFER, 1000);
 
             Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_NET_PLAYLIST, true);
 

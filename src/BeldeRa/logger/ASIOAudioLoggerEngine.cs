@@ -9,9 +9,9 @@ namespace BeldeRa.logger
         private readonly NLog.Logger _logger = NLog.LogManager.GetLogger("ASIOAudioLoggerEngine");
         public ASIOAudioLoggerEngine(Settings settings) : base(settings)
         {
-            // ASIO devices are numbered from 10000 in settings; the offset is removed to get the
+            // ASIO devices are numbered from the offset in settings; it is removed to get the
             // ASIO device index.
-            _logger.Debug("ASIO audio logger created for logger {0} on ASIO device {1} and input channel {2}", settings.Id, settings.Device - 10000, settings.Input);
+            _logger.Debug("ASIO audio logger created for logger {0} on ASIO device {1} and input channel {2}", settings.Id, settings.Device - CommonAudio.AsioDeviceIndexOffset, settings.Input);
         }
 
         protected override async Task<int> InitializeAudioHandleAsync(System.Threading.CancellationToken cancellationToken)
@@ -22,7 +22,7 @@ namespace BeldeRa.logger
             {
                 LoggerSettings.Input = 0;
             }
-            _recordChannel = AsioHandler.InitRecordingInput(LoggerSettings.Device-10000, LoggerSettings.Input, LoggerSettings.SampleRate, LoggerSettings.Channels,_logger);
+            _recordChannel = AsioHandler.InitRecordingInput(LoggerSettings.Device - CommonAudio.AsioDeviceIndexOffset, LoggerSettings.Input, LoggerSettings.SampleRate, LoggerSettings.Channels,_logger);
             _logger.Info("Initialized ASIO audio handle: {0}", _recordChannel);
             return _recordChannel; 
         }

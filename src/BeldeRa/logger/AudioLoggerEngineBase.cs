@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BeldeRa.audio;
 using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Mix;
 using Un4seen.Bass.Misc;
@@ -666,8 +667,8 @@ namespace BeldeRa.logger
                 Bass.BASS_ChannelFree(_streamEncodingChannel);
                 Bass.BASS_ChannelFree(_masterDecodingStream);
 
-                // Devices numbered 10000 and above do not free a recording device.
-                if (LoggerSettings.Device < 10000)
+                // ASIO devices, numbered from the offset, do not free a recording device.
+                if (LoggerSettings.Device < CommonAudio.AsioDeviceIndexOffset)
                 {
                     Bass.BASS_RecordSetDevice(LoggerSettings.Device);
                     Bass.BASS_RecordFree();

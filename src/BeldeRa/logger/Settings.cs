@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
+using BeldeRa.audio;
 
 namespace BeldeRa.logger
 {
@@ -38,7 +39,7 @@ namespace BeldeRa.logger
         /// <summary>
         /// Used as a TimeSpan tick divisor, so it must be greater than 0.
         /// </summary>
-        public int SegmentDurationSeconds { get; set; } = 3600;
+        public int SegmentDurationSeconds { get; set; } = CommonAudio.SecondsPerHour;
         /// <summary>
         /// Compared against the RMS level in dBV.
         /// </summary>
