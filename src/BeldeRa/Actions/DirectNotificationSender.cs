@@ -60,7 +60,7 @@ namespace BeldeRa.Actions
             // duration is left out.
             if(!notification.IsSilent)
             {
-                subject = $"[Cleared] Audio has restored";
+                subject = "[Cleared] Audio has restored";
             }
             var body = notification.Message + "\n\n" +
                            $"Monitoring Timestamp: {notification.Timestamp:yyyy‑MM‑dd HH:mm:ss}";

@@ -73,8 +73,6 @@ namespace BeldeRa.Actions
                 body: body,
                 cancellationToken: cancellationToken
             );
-
-            await Task.CompletedTask;
         }
 
         public async Task SendSilenceNotificationAsync(SilenceNotification notification, CancellationToken cancellationToken)
@@ -89,8 +87,6 @@ namespace BeldeRa.Actions
                 body: body,
                 cancellationToken: cancellationToken
             );
-
-            await Task.CompletedTask;
         }
 
         public void Dispose()

@@ -29,11 +29,10 @@ namespace BeldeRa.audio
         {
             var devices = new List<Device>();
             int n;
-            int numberOfWindowsDevices = 0;
             BASS_DEVICEINFO info = new BASS_DEVICEINFO();
 
             // Get the number of available recording devices
-            numberOfWindowsDevices = Bass.BASS_RecordGetDeviceCount();
+            int numberOfWindowsDevices = Bass.BASS_RecordGetDeviceCount();
 
             if(numberOfWindowsDevices == 0)
             {
@@ -91,7 +90,6 @@ namespace BeldeRa.audio
         {
             List<InputPin> inputPins = new List<InputPin>();
             int n;
-            int inputs = 0;
             BASS_RECORDINFO info = new BASS_RECORDINFO();
 
             // This changes the current recording device for the thread, and the input names below
@@ -99,7 +97,7 @@ namespace BeldeRa.audio
             Bass.BASS_RecordSetDevice(iDevice);
             Bass.BASS_RecordGetInfo(info);
 
-            inputs = info.inputs;
+            int inputs = info.inputs;
 
             // Id -1 is added first to stand for the master input, so it appears even when the
             // device reports no inputs.

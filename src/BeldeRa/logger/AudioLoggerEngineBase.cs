@@ -28,7 +28,7 @@ namespace BeldeRa.logger
         private static readonly DateTime EpochUtc = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         private readonly Logger _logger = LogManager.GetLogger("AudioLoggerEngineBase");
 
-        // Extracted responsibilities
+        // Helpers
         protected Archiver _archiver = new Archiver();
         private readonly IEncoderFactory _encoderFactory = new EncoderFactory();
 
@@ -41,7 +41,7 @@ namespace BeldeRa.logger
         /// </summary>
         private int _started;
 
-        // BASS/Lifecycle fields retained
+        // BASS handles
         protected int _masterDecodingStream;
         protected int _recordChannel;
         protected int _streamEncodingChannel;
@@ -115,7 +115,7 @@ namespace BeldeRa.logger
                 var inputHandle = await InitializeAudioHandleAsync(_cts.Token);
                 if (inputHandle == 0)
                 {
-                    _logger.Info($"AudioLoggerEngineBase: StartAsync: Failed to obtain an audio handle");
+                    _logger.Info("AudioLoggerEngineBase: StartAsync: Failed to obtain an audio handle");
                     OnLoggerErrorOccurred(new ErrorEventArgs("Failed to obtain audio handle.", null, "Error"));
                     return;
                 }
@@ -364,11 +364,10 @@ namespace BeldeRa.logger
         /// </summary>
         protected virtual async Task FlipWriterOutput(DateTime flipUtc, CancellationToken cancellationToken)
         {
-            // Ensure we are not writing while stopping or swapping outputs
-            bool success = false;
-            // Locking the channel keeps BASS from running the channel while the output file
-            // changes, so no audio passes between the stop and the new start.
-            success = Bass.BASS_ChannelLock(_recordChannel, true);
+            // Ensure we are not writing while stopping or swapping outputs. Locking the channel
+            // keeps BASS from running the channel while the output file changes, so no audio
+            // passes between the stop and the new start.
+            bool success = Bass.BASS_ChannelLock(_recordChannel, true);
             if (!success)
             {
                 OnLoggerErrorOccurred(new ErrorEventArgs($"Failed to lock channel: {Bass.BASS_ErrorGetCode()}", null, "Error"));

@@ -14,8 +14,7 @@ namespace BeldeRa.logger
 		/// </summary>
 		public string GetExtension(Settings settings)
 		{
-			byte loggerType = settings.LoggerType;
-			switch (loggerType)
+			switch (settings.LoggerType)
 			{
 				case 0: // Wave
 					return ".wav";
@@ -43,8 +42,7 @@ namespace BeldeRa.logger
 		{
 			BaseEncoder encoder;
 
-			byte loggerType = settings.LoggerType;
-			switch (loggerType)
+			switch (settings.LoggerType)
 			{
 				case 0: // Wave
 					encoder = new EncoderWAV(channel)
