@@ -85,7 +85,7 @@ public class LoggerEngineManager : IDisposable
 
     /// <summary>
     /// Look up who to notify and post a threaded SilenceNotification.
-    /// Uses your cache.SelectContactsForLoggerAsync(engine.Id).
+    /// Uses Cache.SelectContactsForLoggerAsync(engine.Id).
     /// </summary>
     private async Task HandleSilenceAsync(IAudioLoggerEngine engine, SilenceEventArgs e)
     {

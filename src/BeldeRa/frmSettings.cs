@@ -9,10 +9,7 @@ namespace BeldeRa
     [global::Microsoft.VisualBasic.CompilerServices.DesignerGenerated()]
     public class frmSettings : System.Windows.Forms.Form
     {
-        /// <summary>
-        /// Messages from this form are written under the "Archiver" logger name.
-        /// </summary>
-        private readonly Logger _logger = NLog.LogManager.GetLogger("Archiver");
+        private readonly Logger _logger = NLog.LogManager.GetLogger("frmSettings");
 
         private System.ComponentModel.Container components = null; // Required by the Windows Form Designer
 
@@ -403,7 +400,7 @@ namespace BeldeRa
             btnNewContact.Text = "Add contact";
             btnNewContact.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
             btnNewContact.UseVisualStyleBackColor = true;
-            btnNewContact.Click += btnNewContact_Click_1;
+            btnNewContact.Click += btnNewContact_Click;
             // 
             // iGridUsers
             // 
@@ -637,7 +634,7 @@ namespace BeldeRa
         {
             foreach (TenTec.Windows.iGridLib.iGRow row in iGridUsers.Rows)
             {
-                // The cast has the same rule as for loggers: btnNewContact_Click_1 seeds Id with
+                // The cast has the same rule as for loggers: btnNewContact_Click seeds Id with
                 // the int 0 so that this unboxing succeeds for unsaved contacts.
                 var id = (int)row.Cells["Id"].Value;
                 var fullName = row.Cells["FullName"].Value?.ToString();
@@ -713,7 +710,7 @@ namespace BeldeRa
         }
 
 
-        private void btnNewContact_Click_1(object sender, EventArgs e)
+        private void btnNewContact_Click(object sender, EventArgs e)
         {
             var row = iGridUsers.Rows.Add();
             row.Cells["Id"].Value = 0;

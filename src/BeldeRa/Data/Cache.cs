@@ -518,7 +518,7 @@ namespace BeldeRa.Data
                 {
                     // RETURNING Id yields the Id of the updated row. When no row matches, nothing
                     // is returned and the scalar comes back as 0.
-                    int rows = await db.ExecuteScalarAsync<int>(
+                    int updatedId = await db.ExecuteScalarAsync<int>(
                         @"
                     UPDATE Contact
                     SET
@@ -530,7 +530,7 @@ namespace BeldeRa.Data
                         contact
                     ).ConfigureAwait(false);
 
-                    return rows;
+                    return updatedId;
                 }
             }
             catch (Exception ex)
@@ -542,7 +542,7 @@ namespace BeldeRa.Data
 
         public static async Task<IEnumerable<Contact>> SelectContactsAsync()
         {
-            var _logger = LogManager.GetLogger("Cache Interface");
+            var logger = LogManager.GetLogger("Cache Interface");
             using (var db = new SQLiteConnection(GetConnectionString()))
             {
                 try
@@ -553,7 +553,7 @@ namespace BeldeRa.Data
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error(ex, "Error selecting all contacts");
+                    logger.Error(ex, "Error selecting all contacts");
                     return Enumerable.Empty<Contact>();
                 }
             }
@@ -563,7 +563,7 @@ namespace BeldeRa.Data
         /// </summary>
         public static async Task<IEnumerable<Contact>> SelectContactsForLoggerAsync(int loggerId)
         {
-            var _logger = LogManager.GetLogger("Cache Interface");
+            var logger = LogManager.GetLogger("Cache Interface");
             using (var db = new SQLiteConnection(GetConnectionString()))
             {
                 try
@@ -579,7 +579,7 @@ namespace BeldeRa.Data
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error(ex, "Error selecting contacts for logger {0}", loggerId);
+                    logger.Error(ex, "Error selecting contacts for logger {0}", loggerId);
                     return Enumerable.Empty<Contact>();
                 }
             }
@@ -587,7 +587,7 @@ namespace BeldeRa.Data
 
         public static async Task AssignContactToLoggerAsync(int loggerId, int contactId)
         {
-            var _logger = LogManager.GetLogger("Cache Interface");
+            var logger = LogManager.GetLogger("Cache Interface");
             using (var db = new SQLiteConnection(GetConnectionString()))
             {
                 try
@@ -602,7 +602,7 @@ namespace BeldeRa.Data
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error(ex, "Error assigning contact {0} to logger {1}", contactId, loggerId);
+                    logger.Error(ex, "Error assigning contact {0} to logger {1}", contactId, loggerId);
                 }
             }
         }
@@ -612,7 +612,7 @@ namespace BeldeRa.Data
         /// </summary>
         public static async Task DeleteContactFromLoggerAsync(int loggerId, int contactId)
         {
-            var _logger = LogManager.GetLogger("Cache Interface");
+            var logger = LogManager.GetLogger("Cache Interface");
             using (var db = new SQLiteConnection(GetConnectionString()))
             {
                 try
@@ -626,7 +626,7 @@ namespace BeldeRa.Data
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error(ex, "Error deleting contact {0} from logger {1}", contactId, loggerId);
+                    logger.Error(ex, "Error deleting contact {0} from logger {1}", contactId, loggerId);
                 }
             }
         }
